@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no behaviour beyond PlayerTrigger.
+/// </summary>
+public class DialogueInstance : PlayerTrigger
+{
+}
