@@ -210,7 +210,6 @@ public class CameraFollow : MonoBehaviour
     {
         Time.timeScale = PlayerPrefs.GetFloat("timescale");
         _sceneTransition = false;
-        _playerTransition = false;
         _zoneTransition = false;
 
         if (_previousScene != null)
@@ -220,11 +219,11 @@ public class CameraFollow : MonoBehaviour
         
         _this.position = _transitionEnd;
 
-        // _playerTransition is already cleared above, so this branch does not run.
         if (_playerTransition)
         {
             _player.position = _playerTransitionEnd;
         }
+        _playerTransition = false;
 
         if (_darknessTransition)
         {
@@ -240,6 +239,10 @@ public class CameraFollow : MonoBehaviour
     public Vector2 GetClampedValue(Vector2 input)
     {
         var output = input;
+        float minX = overwriteConstrainX ? overwriteMinX : this.minX;
+        float maxX = overwriteConstrainX ? overwriteMaxX : this.maxX;
+        float minY = overwriteConstrainY ? overwriteMinY : this.minY;
+        float maxY = overwriteConstrainY ? overwriteMaxY : this.maxY;
 
         if (minX == maxX) {
             output = new Vector3(minX, output.y, -10);

@@ -1,0 +1,7 @@
+/// <summary>
+/// The abilities that GameManager counts as unlocked.
+/// </summary>
+public enum Ability
+{
+    ChargeShot
+}

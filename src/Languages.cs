@@ -1,0 +1,6 @@
+/// <summary>
+/// The language a DialogueChunk is written in.
+/// </summary>
+public enum Languages
+{
+}

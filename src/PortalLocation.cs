@@ -1,0 +1,6 @@
+/// <summary>
+/// The portals that GameManager counts as activated.
+/// </summary>
+public enum PortalLocation
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The trinkets that GameManager counts as collected.
+/// </summary>
+public enum TrinketType
+{
+}

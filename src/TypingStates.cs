@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether DialogueManager is typing out a line.
+/// </summary>
+public enum TypingStates
+{
+    IDLE,
+    TYPING
+}
