@@ -140,8 +140,8 @@ public static class Program
         var panel = Make("DoorPanel", new Vector3(24, 1), room2.transform);
         panel.AddComponent<BoxCollider2D>().isTrigger = true;
         Add<DoorPanel>(panel, ("_door", door.GetComponent<LockedDoor>()), ("_indicator", Label("Indicator", panel, "UP: OPEN")));
-        Room("Room1", new Vector3(7.25f, 4.75f), new Vector2(14.5f, 9.5f), new Vector2Int(0, 0), new Vector2Int(1, 1), true, Zone.Starting, room1);
-        Room("Room2", new Vector3(29, 4.75f), new Vector2(29, 9.5f), new Vector2Int(1, 0), new Vector2Int(3, 1), false, Zone.Caves, room2);
+        Room("Room1", new Vector3(7, 4.75f), new Vector2(14, 9.5f), new Vector2Int(0, 0), new Vector2Int(1, 1), true, Zone.Starting, room1);
+        Room("Room2", new Vector3(29.25f, 4.75f), new Vector2(28.5f, 9.5f), new Vector2Int(1, 0), new Vector2Int(3, 1), false, Zone.Caves, room2);
 
         foreach (var root in new[] { manager, player, target, rig, floor })
         {

@@ -24,8 +24,6 @@ namespace Steamworks
     public struct SteamLeaderboardEntries_t
     {
         public ulong m_SteamLeaderboardEntries;
-
-        public override string ToString() => m_SteamLeaderboardEntries.ToString();
     }
 
     public struct LeaderboardFindResult_t

@@ -38,8 +38,8 @@ public class ScreenTests
         Assert.Equal(5, audio.pitch);
         Until(() => text.text == "Hi t");
         Assert.InRange(audio.pitch, 0.9f, 1.1f);
+        Frames(1, "Map", "Fire");
         Assert.False(U.GetButton(ButtonType.MAP));
-        Frames(1, "Fire");
         Assert.True(U.GetButton(ButtonType.FIRE, false));
         Assert.Equal("Hi there", text.text);
         Frames(1);
