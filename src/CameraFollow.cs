@@ -235,6 +235,7 @@ public class CameraFollow : MonoBehaviour
     /// When min equals max on an axis, the camera is locked to that value. Otherwise the range is
     /// shrunk by the padding on both sides. The z of -10 is dropped, because the result is returned
     /// as a Vector2.
+    /// On an axis whose overwrite flag is set, the overwrite bounds stand in for these.
     /// </summary>
     public Vector2 GetClampedValue(Vector2 input)
     {
