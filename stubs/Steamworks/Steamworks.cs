@@ -98,7 +98,7 @@ namespace Steamworks
     {
         internal static readonly Dictionary<ulong, object> Results = new Dictionary<ulong, object>();
         private static readonly List<string> BoardNames = new List<string>();
-        private static readonly Dictionary<ulong, Dictionary<ulong, int>> Boards = new Dictionary<ulong, Dictionary<ulong, int>>();
+        private static readonly List<Dictionary<ulong, int>> Boards = new List<Dictionary<ulong, int>>();
         private static readonly List<List<LeaderboardEntry_t>> Downloads = new List<List<LeaderboardEntry_t>>();
         private static readonly HashSet<(ulong, string)> Achievements = new HashSet<(ulong, string)>();
 
@@ -107,7 +107,7 @@ namespace Steamworks
             if (!BoardNames.Contains(pchLeaderboardName))
             {
                 BoardNames.Add(pchLeaderboardName);
-                Boards[(ulong)BoardNames.Count] = new Dictionary<ulong, int>();
+                Boards.Add(new Dictionary<ulong, int>());
             }
             var board = new SteamLeaderboard_t { m_SteamLeaderboard = (ulong)BoardNames.IndexOf(pchLeaderboardName) + 1 };
             return Answer(new LeaderboardFindResult_t { m_hSteamLeaderboard = board, m_bLeaderboardFound = 1 });
@@ -116,7 +116,7 @@ namespace Steamworks
         /// <summary>Keeps the user's best (lowest) time, and says whether it changed.</summary>
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
-            var scores = Boards[hSteamLeaderboard.m_SteamLeaderboard];
+            var scores = Boards[(int)hSteamLeaderboard.m_SteamLeaderboard - 1];
             var changed = !scores.TryGetValue(SteamFriends.CurrentUser, out var best) || nScore < best;
             if (changed)
             {
@@ -128,7 +128,7 @@ namespace Steamworks
         /// <summary>Global: ranks start to end; around the user: the user's rank plus start to plus end; friends: the user alone.</summary>
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
-            var ranked = Boards[hSteamLeaderboard.m_SteamLeaderboard].OrderBy(e => e.Value).Select((e, i) => new LeaderboardEntry_t
+            var ranked = Boards[(int)hSteamLeaderboard.m_SteamLeaderboard - 1].OrderBy(e => e.Value).Select((e, i) => new LeaderboardEntry_t
             {
                 m_steamIDUser = new CSteamID { m_SteamID = e.Key },
                 m_nGlobalRank = i + 1,

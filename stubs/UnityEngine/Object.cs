@@ -25,24 +25,23 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
+            var transform = ((GameObject)(Object)original).transform;
+            return Instantiate(original, transform.position, transform.rotation);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
             var map = new Dictionary<Object, Object>();
             var copy = ((GameObject)(Object)original).Clone(map);
             copy.name = original.name + "(Clone)";
+            copy.transform.position = position;
+            copy.transform.rotation = rotation;
             foreach (var component in map.Values.OfType<Component>())
             {
                 component.Remap(map);
             }
             Host.AwakeAll(copy);
             return (T)(Object)copy;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var copy = Instantiate(original);
-            var transform = ((GameObject)(Object)copy).transform;
-            transform.position = position;
-            transform.rotation = rotation;
-            return copy;
         }
 
         public static void Destroy(Object obj) => Host.destroyQueue.Add(obj);
@@ -103,15 +102,12 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component, new()
         {
             var component = new T { gameObject = this };
-            for (var type = typeof(T); type != typeof(Component); type = type.BaseType)
+            foreach (var field in Component.Fields(typeof(T)))
             {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                var serialized = field.IsPublic || field.IsDefined(typeof(SerializeField));
+                if (serialized && field.GetValue(component) == null && (field.FieldType == typeof(string) || field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
                 {
-                    var serialized = field.IsPublic || field.IsDefined(typeof(SerializeField));
-                    if (serialized && field.GetValue(component) == null && (field.FieldType == typeof(string) || field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
-                    {
-                        field.SetValue(component, field.FieldType == typeof(string) ? "" : field.FieldType.IsArray ? Array.CreateInstance(field.FieldType.GetElementType(), 0) : Activator.CreateInstance(field.FieldType));
-                    }
+                    field.SetValue(component, field.FieldType == typeof(string) ? "" : field.FieldType.IsArray ? Array.CreateInstance(field.FieldType.GetElementType(), 0) : Activator.CreateInstance(field.FieldType));
                 }
             }
             components.Add(component);
@@ -161,26 +157,35 @@ namespace UnityEngine
 
         internal virtual Component Copy() => (Component)MemberwiseClone();
 
-        internal void Remap(Dictionary<Object, Object> map)
+        /// <summary>The instance fields that a type declares, and those of its bases below Component.</summary>
+        internal static IEnumerable<FieldInfo> Fields(Type type)
         {
-            for (var type = GetType(); type != typeof(Component); type = type.BaseType)
+            for (; type != null && type != typeof(Component); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    var value = field.GetValue(this);
-                    if (value is Object obj && map.TryGetValue(obj, out var mapped))
+                    yield return field;
+                }
+            }
+        }
+
+        internal void Remap(Dictionary<Object, Object> map)
+        {
+            foreach (var field in Fields(GetType()))
+            {
+                var value = field.GetValue(this);
+                if (value is Object obj && map.TryGetValue(obj, out var mapped))
+                {
+                    field.SetValue(this, mapped);
+                }
+                else if (value is Object[] array)
+                {
+                    var copy = (Object[])array.Clone();
+                    for (var i = 0; i < copy.Length; i++)
                     {
-                        field.SetValue(this, mapped);
+                        copy[i] = copy[i] is Object item && map.TryGetValue(item, out var mappedItem) ? mappedItem : copy[i];
                     }
-                    else if (value is Object[] array)
-                    {
-                        var copy = (Object[])array.Clone();
-                        for (var i = 0; i < copy.Length; i++)
-                        {
-                            copy[i] = copy[i] is Object item && map.TryGetValue(item, out var mappedItem) ? mappedItem : copy[i];
-                        }
-                        field.SetValue(this, copy);
-                    }
+                    field.SetValue(this, copy);
                 }
             }
         }
