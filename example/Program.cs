@@ -18,6 +18,7 @@ public static class Program
         Host.Scene("Intro", BuildIntro);
         Host.Scene("Main", BuildMain);
         PlayerPrefs.SetInt(GameManager.PREF_SPEEDRUN_TIMER, 1);
+        PlayerPrefs.SetInt(GameManager.PREF_QUICK_RESET, 1);
         SceneManager.LoadScene("Intro");
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -75,9 +76,14 @@ public static class Program
         Add<DelayCollider>(shot, ("_delay", 0.1f), ("_radius", 0.25f));
         var chargedShot = Prefab("ChargedShot", prefabs);
         Add<Projectile>(chargedShot, ("_speed", 12f));
+        var enemyShot = Prefab("EnemyShot", prefabs);
+        enemyShot.layer = Enemy;
+        Add<Projectile>(enemyShot, ("_speed", 8f));
+        Add<DelayCollider>(enemyShot, ("_delay", 0.1f), ("_radius", 0.25f));
 
         var player = Make("Player", new Vector3(5, 3));
         var screenMaterial = new Material();
+        screenMaterial.SetFloat("_threshold", 1);
         var manager = BuildManagers(player.transform, screenMaterial);
         Add<Gravity>(player, ("_gravity", 30f), ("_groundLayers", (LayerMask)(1 << Ground)), ("_size", new Vector2(0.75f, 1)), ("_knockBackSpeed", 6f), ("_knockBackTime", 0.2f));
         Add<Movement>(player, ("_speed", 5f));
@@ -134,12 +140,15 @@ public static class Program
         Add<EnemyAI>(enemy, ("_range", 8f), ("_pauseTime", 1f));
         var enemyOrigin = Make("Origin", new Vector3(33.5f, 0.5f), enemy.transform);
         enemyOrigin.transform.rotation = new Quaternion(0, 0, 0.7071068f, 0.7071068f);
-        Add<IntervalFire>(enemy, ("_projectile", shot), ("_origin", enemyOrigin.transform), ("_fireInterval", 1f));
+        Add<IntervalFire>(enemy, ("_projectile", enemyShot), ("_origin", enemyOrigin.transform), ("_fireInterval", 1f));
         var door = Make("Door", new Vector3(42, 1), room2.transform);
         Add<LockedDoor>(door, ("_blocker", Label("Bars", door, "LOCKED")), ("_openTime", 0.5f));
         var panel = Make("DoorPanel", new Vector3(24, 1), room2.transform);
         panel.AddComponent<BoxCollider2D>().isTrigger = true;
         Add<DoorPanel>(panel, ("_door", door.GetComponent<LockedDoor>()), ("_indicator", Label("Indicator", panel, "UP: OPEN")));
+        Host.Set(manager.GetComponent<GameManager>(), "_registeredLevelPieces", new[] { room1, room2 });
+        Host.Set(manager.GetComponent<GameManager>(), "_checkPointLevel", room1.name);
+        Host.Set(manager.GetComponent<GameManager>(), "_checkPointPosition", new Vector3(5, 3));
         Room("Room1", new Vector3(7, 4.75f), new Vector2(14, 9.5f), new Vector2Int(0, 0), new Vector2Int(1, 1), true, Zone.Starting, room1);
         Room("Room2", new Vector3(29.25f, 4.75f), new Vector2(28.5f, 9.5f), new Vector2Int(1, 0), new Vector2Int(3, 1), false, Zone.Caves, room2);
 
@@ -167,6 +176,7 @@ public static class Program
         var board = Make("Leaderboard", Vector3.zero);
         Add<LeaderboardUI>(manager, ("_title", Make("Title", Vector3.zero, board.transform).AddComponent<Text>()), ("_creditsObject", Make("Credits", Vector3.zero, board.transform)),
             ("_rankingTexts", Texts("Rank", board)), ("_scoreTexts", Texts("Time", board)), ("_nameTexts", Texts("Name", board)));
+        board.SetActive(true);
         manager.AddComponent<LeaderboardManager>();
         var menuItem = Make("Resume", Vector3.zero);
         Add<MenuItem>(menuItem, ("_highlight", Make("Highlight", Vector3.zero, menuItem.transform)));
@@ -174,14 +184,14 @@ public static class Program
 
         var map = Make("Map", Vector3.zero);
         Label("Room1", map, "[Room1]").SetActive(false);
-        Label("Room2", map, "[Room2]").SetActive(false);
+        Label("Room2", map, "[Room2]", new Vector3(1, 0)).SetActive(false);
         var marker = Make("MapMarker", Vector3.zero);
         marker.AddComponent<Text>().text = "@";
         var timer = Make("SpeedrunTimer", Vector3.zero);
         var backgrounds = new[] { new BackgroundData { Object = Make("Sky", Vector3.zero), BackgroundType = Background.None }, new BackgroundData { Object = Make("CaveWall", Vector3.zero), BackgroundType = Background.Cave } };
         Add<GameManager>(manager, ("_startingPos", new Vector3(5, 3)), ("_player", player), ("_backgrounds", backgrounds), ("_map", map), ("_mapMarker", marker),
             ("_mapDeathMarker", Make("MapDeathMarker", Vector3.zero)), ("m_LoadScreenAnim", Make("LoadScreen", Vector3.zero).AddComponent<Animator>()),
-            ("_speedrunText", timer.AddComponent<Text>()), ("_speedrunTimer", timer));
+            ("_speedrunText", timer.AddComponent<Text>()), ("_speedrunTimer", timer), ("m_CurrentLevelData", new LevelData(false, false, false, 60)));
         var gameManager = manager.GetComponent<GameManager>();
         gameManager.SFXManager = manager.GetComponent<SFXManager>();
         gameManager.HitstopManager = manager.GetComponent<HitstopManager>();
@@ -202,9 +212,9 @@ public static class Program
         room.SetActive(true);
     }
 
-    private static GameObject Label(string name, GameObject parent, string text)
+    private static GameObject Label(string name, GameObject parent, string text, Vector3 offset = default)
     {
-        var label = Make(name, parent.transform.position, parent.transform);
+        var label = Make(name, parent.transform.position + offset, parent.transform);
         label.AddComponent<Text>().text = text;
         return label;
     }

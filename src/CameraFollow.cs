@@ -210,6 +210,13 @@ public class CameraFollow : MonoBehaviour
     {
         Time.timeScale = PlayerPrefs.GetFloat("timescale");
         _sceneTransition = false;
+        if (_zoneTransition)
+        {
+            _material.SetColor("_color_4", _currentZone.Color1);
+            _material.SetColor("_color_3", _currentZone.Color2);
+            _material.SetColor("_color_2", _currentZone.Color3);
+            _material.SetColor("_color_1", _currentZone.Color4);
+        }
         _zoneTransition = false;
 
         if (_previousScene != null)

@@ -43,7 +43,7 @@ public class Gravity : MonoBehaviour
 
     private void Update()
     {
-        if (_dead)
+        if (_dead || GameManager.instance.FreezeEverything)
         {
             return;
         }

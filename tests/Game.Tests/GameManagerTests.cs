@@ -231,7 +231,9 @@ public class GameManagerTests
         Game.EndLevel(false, false, 8, 1);
         Assert.Equal(5, Game.BestTime());
         Assert.True(Game.GemCollected());
-        Assert.True(Game.FreezeEverything);
+        var still = Player.transform.position;
+        Frames(5, "Horizontal=-1");
+        Assert.Equal(still, Player.transform.position);
 
         Assert.Equal("01:01:50", GameManager.GetFormattedTimeString(61.5f));
         Assert.Equal(new[] { "00", "05", "12" }, new[] { 0.5f, 5, 12 }.Select(GameManager.AddZerosToTimeString));

@@ -62,8 +62,9 @@ public class RoomTests
 
         Player.transform.position = new Vector3(2, -5);
         Game.QueueNewRoom(null, Vector2.zero);
-        Follow.TransitionScene(new Vector2Int(0, 3), new Vector2Int(1, 4), null, true, Zone.Starting, Vector3.zero);
+        Follow.TransitionScene(new Vector2Int(0, 3), new Vector2Int(1, 4), null, true, Zone.Caves, Vector3.zero);
         Assert.Equal(1, Time.timeScale);
+        Assert.Equal(new Color(0, 0, 1), ScreenMaterial.GetColor("_color_4"));
         Assert.Equal(3 * 9.5f - 0.1875f - 3.5f, Player.transform.position.y);
     }
 
