@@ -735,7 +735,7 @@ public class GameManager : MonoBehaviour
 		try
 		{
 			var bf = new BinaryFormatter();
-			FileStream file = File.Open(Application.persistentDataPath + "/savedata.dat", FileMode.Open);
+			using FileStream file = File.Open(Application.persistentDataPath + "/savedata.dat", FileMode.Open);
 			if (file.Length == 0)
 			{
 				file.Close();

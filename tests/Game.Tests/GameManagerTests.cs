@@ -60,6 +60,9 @@ public class GameManagerTests
         File.WriteAllBytes(SaveFile, new byte[0]);
         SceneManager.LoadScene("Main");
         Assert.False(Game.KilledEnemies.HasElement("Boss A"));
+        File.WriteAllBytes(SaveFile, new byte[] { 1 });
+        SceneManager.LoadScene("Main");
+        Game.Save();
     }
 
     [Fact]
