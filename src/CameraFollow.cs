@@ -328,7 +328,7 @@ public class CameraFollow : MonoBehaviour
         
         // When the game manager reports the transition as not handled, it completes at once
         // instead of animating.
-        if (_gameManager.HasZoneTransistionBeenHandled(true))
+        if (_gameManager.HasZoneTransitionBeenHandled(true))
         {
             _sceneTransition = true;
         }

@@ -116,7 +116,7 @@ public class DeathCheck : MonoBehaviour
                 return;
             }
 
-            if (_health.GetInvulv())
+            if (_health.GetInvuln())
             {
                 return;
             }

@@ -67,7 +67,7 @@ public static class Extensions {
 		}
 	}
 
-	/// <summary> Begins the locking sequence on a list of lockonds. </summary>
+	/// <summary> Begins the locking sequence on an array of locked doors. </summary>
 	public static void LockAll(this LockedDoor[] lockedDoors)
 	{
 		foreach (LockedDoor lockedDoor in lockedDoors)
@@ -76,7 +76,7 @@ public static class Extensions {
 		}
 	}
 
-	/// <summary> Begins the unlocking sequence on a list of lockonds. </summary>
+	/// <summary> Begins the unlocking sequence on an array of locked doors. </summary>
 	public static void UnlockAll(this LockedDoor[] lockedDoors)
 	{
 		foreach (LockedDoor lockedDoor in lockedDoors)

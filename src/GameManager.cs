@@ -69,7 +69,7 @@ public class GameManager : MonoBehaviour
 	private List<TrinketType> _trinketsCollected = new List<TrinketType>();
 	private List<Ability> _abilitiesUnlocked = new List<Ability>();
 	private List<PortalLocation> _activatedPortals = new List<PortalLocation>();
-	private List<string> _roomssVisited = new List<string>();
+	private List<string> _roomsVisited = new List<string>();
 	public bool m_Dead;
 	public bool _fullDead;
 	private bool _inDeathPause;
@@ -506,7 +506,7 @@ public class GameManager : MonoBehaviour
 		m_Dead = false;
 	}
 
-	public bool HasZoneTransistionBeenHandled(bool callerIsHandling = true)
+	public bool HasZoneTransitionBeenHandled(bool callerIsHandling = true)
 	{
 		if (_unhandledZoneTransition)
 		{
@@ -573,9 +573,9 @@ public class GameManager : MonoBehaviour
 	{
 		SetCheckpoint(_defaultStartingPos);
 		
-		if (!_roomssVisited.Contains(roomName))
+		if (!_roomsVisited.Contains(roomName))
 		{
-			_roomssVisited.Add(roomName);
+			_roomsVisited.Add(roomName);
 		}
 		
 		Transform room = _map.transform.FindRecursive(roomName);

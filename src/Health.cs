@@ -146,12 +146,12 @@ public class Health : MonoBehaviour
         }
     }
 
-    public void SetInvulv(bool b)
+    public void SetInvuln(bool invuln)
     {
-        _invuln = b;
+        _invuln = invuln;
     }
 
-    public bool GetInvulv()
+    public bool GetInvuln()
     {
         return _invuln;
     }

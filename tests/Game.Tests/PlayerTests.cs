@@ -63,10 +63,10 @@ public class PlayerTests
         Reset();
         Build(camera: true);
         Box("Spikes", 2, 0.25f, 1, 0.5f, Obstacle);
-        PlayerHealth.SetInvulv(true);
+        PlayerHealth.SetInvuln(true);
         Frames(5);
         Assert.False(Game.m_Dead);
-        PlayerHealth.SetInvulv(false);
+        PlayerHealth.SetInvuln(false);
         Game.QueueNewRoom(null, Vector2.zero);
         Frames(5);
         Assert.False(Game.m_Dead);
@@ -156,10 +156,10 @@ public class PlayerTests
         Assert.False(PlayerHealth.TakeDamage(1, Health.DamageSource.Obstacle, Vector3.zero));
         Assert.Equal(2, PlayerHealth.CurrentHealth);
         Frames(90);
-        PlayerHealth.SetInvulv(true);
+        PlayerHealth.SetInvuln(true);
         Assert.False(PlayerHealth.TakeDamage(1, Health.DamageSource.Obstacle, Vector3.zero));
         Assert.Equal(2, PlayerHealth.CurrentHealth);
-        PlayerHealth.SetInvulv(false);
+        PlayerHealth.SetInvuln(false);
         Assert.False(PlayerHealth.TakeDamage(1, Health.DamageSource.Obstacle, Vector3.zero));
         Frames(90);
         Assert.True(PlayerHealth.TakeDamage(1, Health.DamageSource.Obstacle, Vector3.zero));
