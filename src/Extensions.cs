@@ -167,7 +167,7 @@ public static class Extensions {
 	/// <summary> Returns a long cast to an int, clamping down if above the int range so no exception. </summary>
 	public static int Int32SafeValue(this long input)
 	{
-		if (input > 2147483647L)
+		if (input > int.MaxValue)
 		{
 			return int.MaxValue;
 		}

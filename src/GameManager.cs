@@ -878,9 +878,8 @@ public class GameManager : MonoBehaviour
 	private int CompletionPercentage(int i)
 	{
 		int totalChecks = _bossTotal + _trinketTotal;
-		int bossCount = GetBossKilledCount(i);
 
-		int collected = bossCount;
+		int collected = GetBossKilledCount(i);
 		collected += _saveDatas[i].Trinkets.Count;
 
 		return (collected * 100) / totalChecks;
@@ -888,8 +887,7 @@ public class GameManager : MonoBehaviour
 
 	private int GetBossKilledCount(int i)
 	{
-		int bossKilledCount = _saveDatas[i].Enemies.Count(n => n.Contains("Boss"));
-		return bossKilledCount;
+		return _saveDatas[i].Enemies.Count(n => n.Contains("Boss"));
 	}
 
 	public static string GetFormattedTimeString(float timer)
@@ -899,10 +897,9 @@ public class GameManager : MonoBehaviour
 		float hours = Mathf.Floor(min / 60);
 		min = min % 60;
 
-		string result = AddZerosToTimeString(hours) +
-		                ":" + AddZerosToTimeString(min) +
-		                ":" + AddZerosToTimeString(ms);
-		return result;
+		return AddZerosToTimeString(hours) +
+		       ":" + AddZerosToTimeString(min) +
+		       ":" + AddZerosToTimeString(ms);
 	}
 
 	public static string AddZerosToTimeString(float input)

@@ -195,7 +195,7 @@ public class LeaderboardUI : MonoBehaviour
         if (!Settings.instance.Debug)
         {
             _leaderboardManager.UpdateScore(
-                (score).Int32SafeValue(), 
+                score.Int32SafeValue(), 
                 hundredPercent ? LeaderboardManager.LeaderboardType.Local100 : LeaderboardManager.LeaderboardType.LocalAny);
         }
         
@@ -249,11 +249,9 @@ public class LeaderboardUI : MonoBehaviour
         // Bounded by the ranking rows only; the score and name arrays must be at least as long.
         for (int i = 0; i < dataList.Count && i < _rankingTexts.Length; i++)
         {
-            var rankingText = _rankingTexts[i];
-            var leaderboardData = dataList[i];
             // Shows Steam's global rank, so friends and local views show true ranks, not positions
             // in the list.
-            rankingText.text = leaderboardData.rank.ToString() + ".";
+            _rankingTexts[i].text = dataList[i].rank.ToString() + ".";
             _scoreTexts[i].text = U.HumanReadableMilliseconds(dataList[i].score);
             _nameTexts[i].text = dataList[i].username;
 
